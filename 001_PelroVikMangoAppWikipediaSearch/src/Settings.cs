@@ -4,7 +4,6 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using Microsoft.Phone.Controls;
 using PelroVik.Mango.Collections;
-using PelroVik.Mango.Linq;
 using PelroVik.Mango.App.WikipediaSearch.Data;
 using PelroVik.Mango.App.WikipediaSearch.Resources;
 

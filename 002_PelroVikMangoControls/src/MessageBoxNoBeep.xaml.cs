@@ -8,8 +8,8 @@ namespace PelroVik.Mango.Controls
 {
     public enum MessageBoxButtons : int
     {
-        Ok,
-        OkCancel,
+        OK,
+        OKCancel,
         YesNo
     }
 
@@ -17,7 +17,7 @@ namespace PelroVik.Mango.Controls
     {
         Yes,
         No,
-        Ok,
+        OK,
         Cancel
     }
 
@@ -97,6 +97,14 @@ namespace PelroVik.Mango.Controls
 
         #region Public methods
         /// <summary>
+        /// Show the popup with the specified buttons, with no argument to pass back
+        /// </summary>
+        public void Show(string title, string message, MessageBoxButtons buttons, string commandName)
+        {
+            Show(title, message, buttons, commandName, null);
+        }
+
+        /// <summary>
         /// Show the popup with the specified buttons
         /// </summary>
         /// <param name="buttons">Buttons to show</param>
@@ -127,13 +135,13 @@ namespace PelroVik.Mango.Controls
             // Toggle visibility of the buttons
             switch (buttons)
             {
-                case MessageBoxButtons.Ok:
+                case MessageBoxButtons.OK:
                     YesButton.Visibility = Visibility.Collapsed;
                     NoButton.Visibility = Visibility.Collapsed;
                     OkButton.Visibility = Visibility.Visible;
                     CancelButton.Visibility = Visibility.Collapsed;
                     break;
-                case MessageBoxButtons.OkCancel:
+                case MessageBoxButtons.OKCancel:
                     YesButton.Visibility = Visibility.Collapsed;
                     NoButton.Visibility = Visibility.Collapsed;
                     OkButton.Visibility = Visibility.Visible;
@@ -192,7 +200,7 @@ namespace PelroVik.Mango.Controls
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
-            FireButtonClickedEvent(MessageBoxResult.Ok);
+            FireButtonClickedEvent(MessageBoxResult.OK);
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)

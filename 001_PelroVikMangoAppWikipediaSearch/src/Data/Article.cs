@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using PelroVik.Mango.Utilities.IO;
-using PelroVik.Mango.Utilities.Web;
 
 namespace PelroVik.Mango.App.WikipediaSearch.Data
 {

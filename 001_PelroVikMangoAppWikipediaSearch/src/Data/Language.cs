@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using PelroVik.Mango.Utilities.IO;
-using PelroVik.Mango.Utilities.Web;
 
 namespace PelroVik.Mango.App.WikipediaSearch.Data
 {

@@ -3,13 +3,9 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using System.Windows.Resources;
 using System.Collections.Generic;
 using Microsoft.Phone.Tasks;
 using Microsoft.Phone.Net.NetworkInformation;
@@ -100,7 +96,7 @@ namespace PelroVik.Mango.App.WikipediaSearch.Pages
 					{
 					}
 					break;
-				case ShareBoxResult.SocialNetworks:
+				case ShareBoxResult.SocialMedia:
 					try
 					{
 						if (Settings.CurrentArticle != null)

@@ -51,12 +51,7 @@ namespace PelroVik.Mango.App.WikipediaSearch.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to function(location) {
-        ///$(window).bind(&quot;scroll&quot;, function() {
-        ///	var scrolled = window.pageYOffset || document.documentElement.scrollTop;
-        ///	window.external.Notify(&apos;Scrolled: &apos; + scrolled);
-        ///});
-        ///};.
+        ///   Looks up a localized string similar to window.onscroll = function () { getYPosition(); };.
         /// </summary>
         public static string AutoScrollPosition {
             get {
@@ -80,16 +75,10 @@ namespace PelroVik.Mango.App.WikipediaSearch.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to function(location) {
-        ///	var height;
-        ///	if (document.body.scrollHeight &gt; document.body.offsetHeight) {
-        ///		height = document.body.scrollHeight;
-        ///		}
-        ///	else {
-        ///		height = document.body.offsetHeight;
-        ///		}
-        ///	window.external.Notify(&apos;Height: &apos; + height); 
-        ///};.
+        ///   Looks up a localized string similar to function getPageHeight() {
+        ///	var height = Math.max(document.body.scrollHeight, document.body.offsetHeight);
+        ///	window.external.Notify(&apos;pageHeight: &apos; + height);
+        ///}.
         /// </summary>
         public static string GetPageHeight {
             get {
@@ -98,9 +87,10 @@ namespace PelroVik.Mango.App.WikipediaSearch.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to function(location) {
-        ///return document.elementFromPoint(location, 50).offsetTop;
-        ///};.
+        ///   Looks up a localized string similar to function getYPosition() {
+        ///	var y = window.pageYOffset || document.documentElement.scrollTop || document.body.scrollTop || 0;
+        ///	window.external.Notify(&apos;yPos: &apos; + y);
+        ///}.
         /// </summary>
         public static string GetYPosition {
             get {
@@ -149,10 +139,14 @@ namespace PelroVik.Mango.App.WikipediaSearch.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to function(location) {
-        ///var element = document.elementFromPoint(location, 50);
-        ///return $(element).offset().top;
-        ///};.
+        ///   Looks up a localized string similar to function offsetTop(element) {
+        ///	var y = 0;
+        ///	while (element) {
+        ///		y += element.offsetTop;
+        ///		element = element.offsetParent;
+        ///	}
+        ///	return y;
+        ///}.
         /// </summary>
         public static string OffsetTopJavascript {
             get {
@@ -161,24 +155,13 @@ namespace PelroVik.Mango.App.WikipediaSearch.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to function (location) {
-        ///var element = document.elementFromPoint(location, 50);
-        ///if(element == null) return;
-        ///if(element.id != null)
-        /// {
-        ///  var anchor = document.createElement(&apos;a&apos;);
-        ///  var fragment = &apos;#&apos;  + element.id; 
-        ///  anchor.setAttribute(&apos;href&apos;, fragment);
-        ///  if(anchor.click) {
-        ///      anchor.click();
-        ///  }
-        ///  else {
-        ///      var evObj = document.createEvent(&apos;MouseEvents&apos;);
-        ///      evObj.initEvent(&apos;click&apos;, true, true);
-        ///      anchor.dispatchEvent(evObj);
-        ///  }
-        ///}
-        ///};.
+        ///   Looks up a localized string similar to function scrollToHeader(anchor) {
+        ///	var element = document.getElementById(anchor);
+        ///	if (element) {
+        ///		window.scrollTo(0, offsetTop(element));
+        ///		getYPosition();
+        ///	}
+        ///}.
         /// </summary>
         public static string ScrollToHeaderJavascript {
             get {
@@ -187,9 +170,9 @@ namespace PelroVik.Mango.App.WikipediaSearch.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to function(location) {
-        ///	window.scrollTo(0, location);
-        ///};.
+        ///   Looks up a localized string similar to function scrollToY(y) {
+        ///	window.scrollTo(0, y);
+        ///}.
         /// </summary>
         public static string ScrollToYJavascript {
             get {

@@ -35,6 +35,7 @@ namespace PelroVik.Mango.Utilities.Diagnostics
         public static void StopAndPrint(string name)
         {
             TimeSpan span = Stop(name);
+            System.Diagnostics.Debug.WriteLine(string.Format("{0}: {1} ms", name, span.TotalMilliseconds));
         }
     }
 }

@@ -110,10 +110,10 @@ namespace PelroVik.Mango.Utilities.IO
             if (String.IsNullOrEmpty(directoryPath))
                 return;
 
-            // Strips one leading backslash and ensures a trailing one, so "\\logs" becomes
-            // "logs\\" before listing and combining names.
-            directoryPath = directoryPath.StartsWith("\\") ? (directoryPath.Substring(1, directoryPath.Length - 1)) : directoryPath;
-            directoryPath = directoryPath.EndsWith("\\") ? (directoryPath) : directoryPath + "\\";
+            // Strips one leading slash and ensures a trailing one, so "/logs" becomes "logs/"
+            // before listing and combining names.
+            directoryPath = directoryPath.StartsWith("/") ? (directoryPath.Substring(1, directoryPath.Length - 1)) : directoryPath;
+            directoryPath = directoryPath.EndsWith("/") ? (directoryPath) : directoryPath + "/";
 
             try
             {

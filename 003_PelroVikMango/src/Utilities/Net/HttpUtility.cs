@@ -41,6 +41,7 @@ namespace PelroVik.Mango.Utilities.Net
     public enum ResponseEncoding
     {
         Normal,
+        UTF = Normal,
         Compressed
     }
 
