@@ -35,7 +35,7 @@ namespace PhoneHost
         /// <summary>
         /// After a command, the dispatcher runs until nothing has been queued for this long.
         /// </summary>
-        private const int QuietMilliseconds = 250;
+        private const int QuietMilliseconds = 200;
         private const int LongestRunMilliseconds = 10000;
 
         private const string Usage = "commands: tap NAME | type NAME TEXT | key NAME KEY | select NAME INDEX | hold NAME INDEX HEADER | doubletap header | appbar INDEX | menu INDEX | link HREF | notify TEXT | rotate | back | offline | online | home | resume | screen | quit";
