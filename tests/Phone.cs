@@ -25,10 +25,19 @@ namespace PelroVik.Mango.Tests
         /// <param name="keepStorage">Keeps what an earlier start left in isolated storage.</param>
         public Phone(bool paid = false, bool keepStorage = false)
         {
-            if (!keepStorage)
+            // A download that an earlier test left running may still be saving its page.
+            for (int attempt = 0; !keepStorage; attempt++)
             {
-                using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-                    store.Remove();
+                try
+                {
+                    using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                        store.Remove();
+                    break;
+                }
+                catch (IsolatedStorageException) when (attempt < 20)
+                {
+                    Thread.Sleep(100);
+                }
             }
             AssemblyLoadContext context = new FreshContext();
             if (paid)
