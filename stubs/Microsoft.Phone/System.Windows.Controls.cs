@@ -67,27 +67,8 @@ namespace System.Windows.Controls
         }
     }
 
-    [ContentProperty("Content")]
-    public class UserControl : Control
+    public class UserControl : ContentControl
     {
-        private UIElement _content;
-
-        public UIElement Content
-        {
-            get { return _content; }
-            set
-            {
-                _content = value;
-                FrameworkElement element = value as FrameworkElement;
-                if (element != null)
-                    element.Parent = this;
-            }
-        }
-
-        internal override IEnumerable<UIElement> VisualChildren
-        {
-            get { return Content != null ? new UIElement[] { Content } : new UIElement[0]; }
-        }
     }
 
     public class Button : ContentControl

@@ -320,7 +320,7 @@ namespace PhoneHost
         {
             PhoneApplicationPage page = CurrentPage;
             Say("== " + page.GetType().Name + (page.Orientation == PageOrientation.LandscapeLeft ? " (landscape)" : string.Empty));
-            Print(page.Content, string.Empty);
+            Print((UIElement)page.Content, string.Empty);
             ApplicationBar bar = page.ApplicationBar;
             if (bar != null && bar.IsVisible)
             {
