@@ -68,7 +68,7 @@ namespace PelroVik.Mango.App.WikipediaSearch
         {
             if (favoriteArticle == null)
                 return null;
-            Article article = CopyArticle(favoriteArticle);
+            Article article = CopyArticle(favoriteArticle, ArticleType.History);
             return AddOrUpdateHistoryItem(article);
         }
 
@@ -76,7 +76,7 @@ namespace PelroVik.Mango.App.WikipediaSearch
         {
             if (historyArticle == null)
                 return null;
-            Article article = CopyArticle(historyArticle);
+            Article article = CopyArticle(historyArticle, ArticleType.Favorite);
             return AddOrUpdateFavoriteItem(article);
         }
 
@@ -163,16 +163,15 @@ namespace PelroVik.Mango.App.WikipediaSearch
             return false;
         }
 
-        private static Article CopyArticle(Article article)
+        private static Article CopyArticle(Article article, ArticleType articleType)
         {
             if (article == null)
                 return null;
-            // The copy is always typed Favorite, even when it is added to History. The file
-            // therefore goes under the Favorite directory, and History sorting treats it by
-            // keyword.
+            // The copy takes the type of the list it goes to, so its file goes under that list's
+            // directory and it sorts as that list does.
             Article copyArticle = new Article(Guid.NewGuid(), article.Keyword,
                                               article.Accessed, article.Language,
-                                              ArticleType.Favorite);
+                                              articleType);
 
             for (int i = 0; i < article.AlternativeKeywords.Count; i++)
             {
