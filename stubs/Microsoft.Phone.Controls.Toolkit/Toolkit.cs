@@ -85,7 +85,6 @@ namespace Microsoft.Phone.Controls
         }
 
         public object OriginalSource { get; private set; }
-        public bool Handled { get; set; }
 
         /// <summary>
         /// Where the finger was, relative to the content of the element listening.

@@ -63,11 +63,6 @@ namespace System.Windows.Navigation
             _frame = frame;
         }
 
-        public bool CanGoBack
-        {
-            get { return _frame.CanGoBack; }
-        }
-
         public bool Navigate(Uri source)
         {
             return _frame.Navigate(source);
@@ -456,13 +451,6 @@ namespace Microsoft.Phone.Shell
     /// </summary>
     public class PhoneApplicationService
     {
-        public PhoneApplicationService()
-        {
-            Current = this;
-        }
-
-        public static PhoneApplicationService Current { get; private set; }
-
         public event EventHandler<LaunchingEventArgs> Launching;
         public event EventHandler<ActivatedEventArgs> Activated;
         public event EventHandler<DeactivatedEventArgs> Deactivated;

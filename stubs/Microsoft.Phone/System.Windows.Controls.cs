@@ -78,7 +78,7 @@ namespace System.Windows.Controls
         internal override void PerformTap()
         {
             if (IsEnabled && Click != null)
-                Click(this, new RoutedEventArgs { OriginalSource = this });
+                Click(this, new RoutedEventArgs());
         }
     }
 
@@ -99,7 +99,7 @@ namespace System.Windows.Controls
                 _isChecked = value;
                 RoutedEventHandler handler = value == true ? Checked : Unchecked;
                 if (handler != null)
-                    handler(this, new RoutedEventArgs { OriginalSource = this });
+                    handler(this, new RoutedEventArgs());
             }
         }
 

@@ -25,7 +25,6 @@ namespace System.Windows
 
     public class RoutedEventArgs : EventArgs
     {
-        public object OriginalSource { get; internal set; }
     }
 
     public struct Thickness
@@ -153,29 +152,29 @@ namespace System.Windows
         internal virtual void PerformTap()
         {
             if (MouseLeftButtonDown != null)
-                MouseLeftButtonDown(this, new MouseButtonEventArgs { OriginalSource = this });
+                MouseLeftButtonDown(this, new MouseButtonEventArgs());
             if (MouseLeftButtonUp != null)
-                MouseLeftButtonUp(this, new MouseButtonEventArgs { OriginalSource = this });
+                MouseLeftButtonUp(this, new MouseButtonEventArgs());
             if (Tap != null)
-                Tap(this, new System.Windows.Input.GestureEventArgs { OriginalSource = this });
+                Tap(this, new System.Windows.Input.GestureEventArgs());
         }
 
         internal void RaiseMouseLeave()
         {
             if (MouseLeave != null)
-                MouseLeave(this, new MouseEventArgs { OriginalSource = this });
+                MouseLeave(this, new MouseEventArgs());
         }
 
         internal void RaiseKeyUp(Key key)
         {
             if (KeyUp != null)
-                KeyUp(this, new KeyEventArgs { Key = key, OriginalSource = this });
+                KeyUp(this, new KeyEventArgs { Key = key });
         }
 
         internal void RaiseGotFocus()
         {
             if (GotFocus != null)
-                GotFocus(this, new RoutedEventArgs { OriginalSource = this });
+                GotFocus(this, new RoutedEventArgs());
         }
     }
 
@@ -257,13 +256,13 @@ namespace System.Windows
         internal void RaiseLoaded()
         {
             if (Loaded != null)
-                Loaded(this, new RoutedEventArgs { OriginalSource = this });
+                Loaded(this, new RoutedEventArgs());
         }
 
         internal void RaiseUnloaded()
         {
             if (Unloaded != null)
-                Unloaded(this, new RoutedEventArgs { OriginalSource = this });
+                Unloaded(this, new RoutedEventArgs());
         }
 
         internal void RaiseLayoutUpdated()
@@ -510,7 +509,6 @@ namespace System.Windows.Input
     public class KeyEventArgs : RoutedEventArgs
     {
         public Key Key { get; internal set; }
-        public bool Handled { get; set; }
     }
 
     public class MouseEventArgs : RoutedEventArgs
@@ -519,11 +517,9 @@ namespace System.Windows.Input
 
     public class MouseButtonEventArgs : MouseEventArgs
     {
-        public bool Handled { get; set; }
     }
 
     public class GestureEventArgs : RoutedEventArgs
     {
-        public bool Handled { get; set; }
     }
 }

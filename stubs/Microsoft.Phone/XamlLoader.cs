@@ -421,9 +421,6 @@ namespace System.Windows
 
         private static object ConvertText(string text, Type type)
         {
-            Type underlying = Nullable.GetUnderlyingType(type);
-            if (underlying != null)
-                type = underlying;
             if (type == typeof(string) || type == typeof(object))
                 return text;
             if (type.IsEnum)
@@ -432,13 +429,6 @@ namespace System.Windows
                 return new Uri(text, UriKind.RelativeOrAbsolute);
             if (type == typeof(Brush))
                 return SolidColorBrush.FromName(text);
-            if (type == typeof(Thickness))
-            {
-                double[] values = text.Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
-                return values.Length == 4 ? new Thickness(values[0], values[1], values[2], values[3])
-                    : values.Length == 2 ? new Thickness(values[0], values[1], values[0], values[1])
-                    : new Thickness(values[0], values[0], values[0], values[0]);
-            }
             return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
 
