@@ -1,7 +1,5 @@
 // Stand-in for the phone SDK: IsolatedStorageSettings, the app's settings kept in its isolated storage.
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Runtime.Serialization;
 using System.Xml;
 

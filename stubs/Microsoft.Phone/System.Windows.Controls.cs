@@ -1,10 +1,8 @@
 // Stand-in for the phone SDK: the System.Windows.Controls (Silverlight) types that the project uses.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 

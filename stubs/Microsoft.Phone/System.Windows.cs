@@ -1,5 +1,4 @@
 // Stand-in for the phone SDK: the System.Windows (Silverlight) types that the project uses.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;

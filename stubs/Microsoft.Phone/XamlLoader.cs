@@ -1,5 +1,4 @@
 // Stand-in for the phone SDK: the XAML loader behind Application.LoadComponent.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
