@@ -22,7 +22,9 @@ namespace PelroVik.Mango.Tests
             Phone phone = new Phone();
             phone.Do("type SearchTextBox eif");
             phone.WaitFor("1 Eiffel Tower");
-            phone.Do("select SearchSuggestionListBox 1");
+            string opening = phone.Do("select SearchSuggestionListBox 1");
+            Assert.Contains("Validating the word", opening);
+            Assert.Contains("Loading the page from Internet", opening);
             phone.WaitFor("link /wiki/Paris \"Paris\"");
             Assert.Contains("The Eiffel Tower is a wrought-iron lattice tower", phone.Screen);
             phone.Do("back");

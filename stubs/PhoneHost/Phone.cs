@@ -287,23 +287,38 @@ namespace PhoneHost
 
         /// <summary>
         /// Runs the dispatcher until nothing has been queued for a short while, then prints the
-        /// screen.
+        /// screen, after the texts that were shown only while the app waited.
         /// </summary>
         private string Finish()
         {
+            List<string> shownWhileWaiting = new List<string>();
             Stopwatch watch = Stopwatch.StartNew();
             bool ran = true;
             while (ran && !IsClosed && watch.ElapsedMilliseconds < LongestRunMilliseconds)
             {
-                ran = false;
+                Run(() => ran = Deployment.Current.Dispatcher.RunNext(0));
+                if (ran || IsClosed)
+                    continue;
+                if (!_inBackground && PhoneApplicationFrame.Root != null && CurrentPage != null)
+                    shownWhileWaiting.AddRange(ShownTexts().Except(shownWhileWaiting));
                 Run(() => ran = Deployment.Current.Dispatcher.RunNext(QuietMilliseconds));
             }
 
             if (!IsClosed && !_inBackground && PhoneApplicationFrame.Root != null && CurrentPage != null)
+            {
+                string[] brief = shownWhileWaiting.Except(ShownTexts()).ToArray();
+                if (brief.Length > 0)
+                    Say("shown for a moment: " + string.Join(" | ", brief));
                 PrintScreen();
+            }
             string text = _output.ToString();
             _output.GetStringBuilder().Clear();
             return text;
+        }
+
+        private IEnumerable<string> ShownTexts()
+        {
+            return Descendants(CurrentPage).OfType<TextBlock>().Select(t => t.Text).Where(t => t.Trim().Length > 0);
         }
 
         private void Say(string line)
