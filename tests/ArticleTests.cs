@@ -83,7 +83,8 @@ namespace PelroVik.Mango.Tests
         [Fact]
         public void ContentsJumpToASectionOrToTheArticleInAnotherLanguage()
         {
-            Phone phone = Open(new Phone(), "Eiffel Tower");
+            Phone phone = new Phone();
+            phone.Open("Eiffel Tower");
             phone.Do("appbar 1");
 
             Assert.Contains("SectionsListBox\n    0 Eiffel Tower\n    1 History\n    2    Construction\n    3    Height\n    4 Visiting\n", phone.Screen);
@@ -100,7 +101,8 @@ namespace PelroVik.Mango.Tests
         [Fact]
         public void LinksOpenArticlesGoBackAndForwardAndRefreshWhenPaid()
         {
-            Phone phone = Open(new Phone(paid: true), "Eiffel Tower");
+            Phone phone = new Phone(paid: true);
+            phone.Open("Eiffel Tower");
             phone.Do("link /wiki/Paris");
             phone.WaitFor("Paris is the capital");
             Assert.Contains("Eiffel Tower is a wrought-iron", phone.Do("appbar 2"));
@@ -121,7 +123,8 @@ namespace PelroVik.Mango.Tests
         [Fact]
         public void LinksAndRefreshAskToBuyInTrial()
         {
-            Phone phone = Open(new Phone(), "Eiffel Tower");
+            Phone phone = new Phone();
+            phone.Open("Eiffel Tower");
 
             Assert.Contains("This feature is currently available as a limited feature", phone.Do("link /wiki/Paris"));
             Assert.Contains("phone opens store: this app's page", phone.Do("tap OkButton"));
@@ -132,7 +135,8 @@ namespace PelroVik.Mango.Tests
         [Fact]
         public void FavoriteIsAddedThenUpdated()
         {
-            Phone phone = Open(new Phone(), "Paris");
+            Phone phone = new Phone();
+            phone.Open("Paris");
 
             Assert.Contains("MessageText: Favorite added", phone.Do("appbar 0"));
             phone.Do("tap OkButton");
@@ -142,7 +146,8 @@ namespace PelroVik.Mango.Tests
         [Fact]
         public void ShareOpensEmailTextMessageOrSocialNetworks()
         {
-            Phone phone = Open(new Phone(), "Paris");
+            Phone phone = new Phone();
+            phone.Open("Paris");
             phone.Do("menu 1");
 
             Assert.Contains("EmailButton: Email\n", phone.Screen);
@@ -158,20 +163,13 @@ namespace PelroVik.Mango.Tests
         [Fact]
         public void ScrollBarFollowsThePageAndRotationAsksForItsSize()
         {
-            Phone phone = Open(new Phone(), "Paris");
+            Phone phone = new Phone();
+            phone.Open("Paris");
 
             Assert.Contains("VerticalScrollBar: height 72.8, top 0", phone.Do("notify pageHeight: 9720"));
             Assert.Contains("VerticalScrollBar: height 72.8, top 345.8", phone.Do("notify yPos: 4860"));
             phone.Do("rotate");
             phone.WaitFor("WebBrowser runs getPageHeight()\nWebBrowser runs getYPosition()");
-        }
-
-        private static Phone Open(Phone phone, string title)
-        {
-            phone.Do("type SearchTextBox " + title);
-            phone.Do("key SearchTextBox Enter");
-            phone.WaitFor("WebBrowser:\n  " + title + "\n");
-            return phone;
         }
     }
 }

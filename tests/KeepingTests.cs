@@ -175,9 +175,7 @@ namespace PelroVik.Mango.Tests
         /// </summary>
         private static string Search(Phone phone, string keyword)
         {
-            phone.Do("type SearchTextBox " + keyword);
-            phone.Do("key SearchTextBox Enter");
-            string screen = phone.WaitFor("WebBrowser WebBrowser:" + Environment.NewLine + "  " + keyword + Environment.NewLine);
+            string screen = phone.Open(keyword);
             phone.Do("back");
             return screen;
         }

@@ -74,6 +74,16 @@ namespace PelroVik.Mango.Tests
             return Screen;
         }
 
+        /// <summary>
+        /// Searches the title from the main page and waits for its article; returns that screen.
+        /// </summary>
+        public string Open(string title)
+        {
+            Do("type SearchTextBox " + title);
+            Do("key SearchTextBox Enter");
+            return WaitFor("WebBrowser:\n  " + title + "\n");
+        }
+
         private sealed class FreshContext : AssemblyLoadContext
         {
             protected override Assembly Load(AssemblyName assemblyName)
