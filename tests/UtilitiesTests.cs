@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.IO.IsolatedStorage;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -35,6 +36,7 @@ namespace PelroVik.Mango.Tests
             list.Insert(0, "Rome");
             list[1] = "Berlin";
             list.Sort();
+            Assert.Equal(new string[] { "Berlin", "Rome" }, list.ToArray());
             list.Remove("Oslo");
             list.Remove("Rome");
             list.RemoveAt(0);
@@ -45,6 +47,10 @@ namespace PelroVik.Mango.Tests
             list.Add("Paris");
             list.Clear();
             Assert.Equal(6, raised.Count);
+
+            ObservableList<string> array = new ObservableList<string>(new string[] { "Rome", "Paris", "Berlin" });
+            array.Sort();
+            Assert.Equal(new string[] { "Berlin", "Paris", "Rome" }, array);
         }
 
         [Fact]
@@ -71,6 +77,7 @@ namespace PelroVik.Mango.Tests
         public void CorrectEncodingTurnsUnicodeEscapesIntoTheirCharacters()
         {
             Assert.Equal("[\"z\u00fc\",[\"Z\u00fcrich\",\"Z\u00fcrichsee\",\"\u6771\u4eac\"]]", HttpUtility.CorrectEncoding("[\"z\\u00fc\",[\"Z\\u00FCrich\",\"Z\\u00fcrichsee\",\"\\u6771\\u4eac\"]]"));
+            Assert.Equal("[\"C:\\\\users\\\\Z\u00fcrich\",\"\\u00f\"]", HttpUtility.CorrectEncoding("[\"C:\\\\users\\\\Z\\u00fcrich\",\"\\u00f\"]"));
         }
 
         [Fact]
@@ -79,6 +86,7 @@ namespace PelroVik.Mango.Tests
             using (Server server = new Server())
             {
                 Assert.Equal("finished plain reply", Download(server.Url("plain"), ResponseEncoding.Normal));
+                Assert.Equal("finished gzip reply", Download(server.Url("gzip"), ResponseEncoding.Normal));
                 Assert.Equal("finished gzip reply", Download(server.Url("gzip"), ResponseEncoding.Compressed));
                 Assert.Equal("finished plain reply", Download(server.Url("plain"), ResponseEncoding.Compressed));
             }
@@ -142,7 +150,8 @@ namespace PelroVik.Mango.Tests
         }
 
         /// <summary>
-        /// A loopback HTTP server: /plain answers text, /gzip the same compressed, anything else 404.
+        /// A loopback HTTP server: /plain answers text, /gzip the same, compressed when the request
+        /// asks for gzip, anything else 404.
         /// </summary>
         private sealed class Server : IDisposable
         {
@@ -175,15 +184,17 @@ namespace PelroVik.Mango.Tests
                             NetworkStream stream = client.GetStream();
                             StreamReader reader = new StreamReader(stream, Encoding.ASCII);
                             string path = reader.ReadLine().Split(' ')[1];
-                            while (!string.IsNullOrEmpty(reader.ReadLine()))
+                            bool gzip = false;
+                            for (string line = reader.ReadLine(); !string.IsNullOrEmpty(line); line = reader.ReadLine())
                             {
+                                gzip |= path == "/gzip" && line.StartsWith("Accept-Encoding:", StringComparison.OrdinalIgnoreCase) && line.Contains("gzip");
                             }
                             MemoryStream body = new MemoryStream();
-                            using (Stream writer = path == "/gzip" ? new GZipStream(body, CompressionMode.Compress) : (Stream)body)
+                            using (Stream writer = gzip ? new GZipStream(body, CompressionMode.Compress) : (Stream)body)
                             {
                                 writer.Write(Encoding.UTF8.GetBytes(path.Substring(1) + " reply"));
                             }
-                            string head = path == "/gzip" ? "200 OK\r\nContent-Encoding: gzip" : path == "/plain" ? "200 OK" : "404 Not Found";
+                            string head = gzip ? "200 OK\r\nContent-Encoding: gzip" : path == "/plain" || path == "/gzip" ? "200 OK" : "404 Not Found";
                             stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 " + head + "\r\nContent-Length: " + body.ToArray().Length + "\r\nConnection: close\r\n\r\n"));
                             stream.Write(body.ToArray());
                         }

@@ -41,8 +41,7 @@ namespace PelroVik.Mango.Collections
 
         /// <summary>
         /// Keeps the given list rather than copying it, so changes made through that list directly
-        /// raise no event. Sort casts the inner list to List&lt;T&gt;, which fails for any other
-        /// IList&lt;T&gt;.
+        /// raise no event.
         /// </summary>
         public ObservableList(IList<T> list)
         {
@@ -114,15 +113,11 @@ namespace PelroVik.Mango.Collections
         }
 
         /// <summary>
-        /// Copying out does not change this list, yet it still raises Reset while events are
-        /// enabled.
+        /// Copying out does not change this list, so it raises no event.
         /// </summary>
         public void CopyTo(T[] array, int arrayIndex)
         {
             _list.CopyTo(array, arrayIndex);
-
-            if (_changedEventEnabled)
-                OnCollectionChanged();
         }
 
         public int Count
@@ -178,7 +173,7 @@ namespace PelroVik.Mango.Collections
 
         public void Sort()
         {
-            ((List<T>)_list).Sort();
+            SortInnerList(list => list.Sort());
 
             if (_changedEventEnabled)
                 OnCollectionChanged();
@@ -186,7 +181,7 @@ namespace PelroVik.Mango.Collections
 
         public void Sort(IComparer<T> comparer)
         {
-            ((List<T>)_list).Sort(comparer);
+            SortInnerList(list => list.Sort(comparer));
 
             if (_changedEventEnabled)
                 OnCollectionChanged();
@@ -194,7 +189,7 @@ namespace PelroVik.Mango.Collections
 
         public void Sort(Comparison<T> comparison)
         {
-            ((List<T>)_list).Sort(comparison);
+            SortInnerList(list => list.Sort(comparison));
 
             if (_changedEventEnabled)
                 OnCollectionChanged();
@@ -202,10 +197,27 @@ namespace PelroVik.Mango.Collections
 
         public void Sort(int index, int count, IComparer<T> comparer)
         {
-            ((List<T>)_list).Sort(index, count, comparer);
+            SortInnerList(list => list.Sort(index, count, comparer));
 
             if (_changedEventEnabled)
                 OnCollectionChanged();
+        }
+
+        /// <summary>
+        /// Sorts a List&lt;T&gt; in place; any other inner list, such as an array, is sorted as a
+        /// copy that is then written back item by item.
+        /// </summary>
+        private void SortInnerList(Action<List<T>> sort)
+        {
+            List<T> list = _list as List<T> ?? new List<T>(_list);
+
+            sort(list);
+
+            if (!(_list is List<T>))
+            {
+                for (int i = 0; i < list.Count; i++)
+                    _list[i] = list[i];
+            }
         }
     }
 }

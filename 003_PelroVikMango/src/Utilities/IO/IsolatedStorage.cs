@@ -120,8 +120,8 @@ namespace PelroVik.Mango.Utilities.IO
                 using (IsolatedStorageFile file = IsolatedStorageFile.GetUserStoreForApplication())
                 {
                     // Deletes only the files directly in this folder; subfolders and their files
-                    // are left in place.
-                    foreach (string nextFile in file.GetFileNames(directoryPath))
+                    // are left in place. The pattern names every file in the folder.
+                    foreach (string nextFile in file.GetFileNames(directoryPath + "*"))
                         DeleteFile(Path.Combine(directoryPath, nextFile));
                 }
             }

@@ -10,17 +10,29 @@ namespace PelroVik.Mango.Utilities.Net
     {
         public static string CorrectEncoding(string jsonText)
         {
-            while (jsonText.Contains("\\u"))
+            int index = jsonText.IndexOf('\\');
+
+            while (index >= 0 && index + 1 < jsonText.Length)
             {
-                int index = jsonText.IndexOf("\\u");
+                int uniCode;
 
-                string escapeSequence = jsonText.Substring(index, 6).ToString();
+                // Only a backslash, u and four hex digits make an escape. Any other escape, such as
+                // the escaped backslash of a path like "C:\\users", is passed over whole.
+                if (jsonText[index + 1] == 'u' && index + 6 <= jsonText.Length &&
+                    Int32.TryParse(jsonText.Substring(index + 2, 4), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out uniCode))
+                {
+                    string escapeSequence = jsonText.Substring(index, 6).ToString();
 
-                string character = GetCharacter(escapeSequence);
+                    string character = GetCharacter(escapeSequence);
 
-                // Replace swaps every copy of the same escape at once, so the loop runs once per
-                // distinct escape.
-                jsonText = jsonText.Replace(escapeSequence, character);
+                    // Only this escape is replaced, so text after it is read as it came.
+                    jsonText = jsonText.Remove(index, 6).Insert(index, character);
+                    index = jsonText.IndexOf('\\', index + 1);
+                }
+                else
+                {
+                    index = jsonText.IndexOf('\\', index + 2);
+                }
             }
 
             return jsonText;
@@ -62,9 +74,10 @@ namespace PelroVik.Mango.Utilities.Net
             try
             {
                 var req = (HttpWebRequest)WebRequest.Create(url);
-                // Asks for gzip even in Normal mode, so a server that honours this header can send
-                // compressed bytes to the plain reader.
-                req.Headers["Accept-Encoding"] = "gzip, deflate";
+                // Asks for gzip only in Compressed mode, since the Normal reader reads the bytes
+                // as plain text.
+                if (encoding == ResponseEncoding.Compressed)
+                    req.Headers["Accept-Encoding"] = "gzip, deflate";
 
                 var webRequestBlock = new HttpWebRequestContainer(req, requestName, requestArgument);
 
