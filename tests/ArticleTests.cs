@@ -1,4 +1,7 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
+using PelroVik.Mango.App.WikipediaSearch;
+using PelroVik.Mango.App.WikipediaSearch.Data;
 using Xunit;
 
 namespace PelroVik.Mango.Tests
@@ -13,6 +16,9 @@ namespace PelroVik.Mango.Tests
             phone.WaitFor("1 Eiffel Tower");
 
             Assert.Contains("SearchSuggestionListBox\n      0 Eifel\n      1 Eiffel Tower\nAppBar", phone.Screen);
+            phone.Do("type SearchTextBox paris");
+            phone.WaitFor("1 Paris, Texas");
+            Assert.Contains("SearchSuggestionListBox\n      0 Paris\n      1 Paris, Texas\nAppBar", phone.Screen);
             Assert.DoesNotContain("SearchSuggestionListBox", phone.Do("type SearchTextBox"));
         }
 
@@ -68,13 +74,33 @@ namespace PelroVik.Mango.Tests
         }
 
         [Fact]
+        public void TitlesWithAnAmpersandOrASlashOpenAndSoOnAPhoneSetToTurkish()
+        {
+            Assert.Equal("http://en.m.wikipedia.org/wiki/Paris/Archive_1", Wikipedia.GetArticleUrl("Paris/Archive 1", new Language("English", "en", "Special:Random")).ToString());
+
+            Phone phone = new Phone();
+            Assert.Contains("is a French winery in Épernay", phone.Open("Moët & Chandon"));
+            phone.Do("back");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("tr-TR");
+            try
+            {
+                Assert.Contains("capital and largest city of France", phone.Open("Paris"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void RandomOpensAStoredArticleOfThePrimaryLanguage()
         {
             Phone phone = new Phone();
             phone.Do("menu 0");
             phone.WaitFor("WebBrowser:\n  ");
 
-            Match title = Regex.Match(phone.Screen, @"WebBrowser:\n  (Eifel|Eiffel Tower|Gustave Eiffel|Paris|Zürich)\n");
+            Match title = Regex.Match(phone.Screen, @"WebBrowser:\n  (Eifel|Eiffel Tower|Gustave Eiffel|Moët & Chandon|Paris|Paris, Texas|Zürich)\n");
             Assert.True(title.Success, phone.Screen);
             phone.Do("back");
             Assert.Contains("0 " + title.Groups[1].Value + " - English", phone.Do("tap HistoryPivotItem"));

@@ -58,6 +58,8 @@ namespace PelroVik.Mango.Tests
             phone.Do("select FavoritesListBox 2");
             Assert.Contains("where the river Limmat leaves the lake", phone.Screen);
             phone.Do("back");
+            Assert.Contains("where the river Limmat leaves the lake", phone.Do("select FavoritesListBox 2"));
+            phone.Do("back");
             phone.Do("hold FavoritesListBox 0 delete");
             Assert.Contains(NotAvailable, phone.Screen);
             phone.Do("tap Cancel");

@@ -347,9 +347,10 @@ namespace PelroVik.Mango.App.WikipediaSearch
         {
             if (FavoritesListBox.SelectedItem != null)
             {
-                // Selection is not reset, so tapping the same item again after returning from the
-                // article raises no event.
                 Guid articleId = ((Article)FavoritesListBox.SelectedItem).Id;
+                // Reset so the same item can be tapped again after returning from the article;
+                // the event this raises has no item and is ignored.
+                FavoritesListBox.SelectedIndex = -1;
                 OpenFavorite(articleId);
             }
         }
@@ -359,6 +360,7 @@ namespace PelroVik.Mango.App.WikipediaSearch
             if (HistoryListBox.SelectedItem != null)
             {
                 Guid articleId = ((Article)HistoryListBox.SelectedItem).Id;
+                HistoryListBox.SelectedIndex = -1;
                 OpenHistory(articleId);
             }
         }
@@ -565,8 +567,8 @@ namespace PelroVik.Mango.App.WikipediaSearch
             Settings.CurrentArticle = null;
             Settings.PreviousArticles = null;
             Settings.NextArticles = null;
-            // The keyword is inserted into the query string without escaping.
-            NavigationService.Navigate(new Uri(string.Format("{0}?Mode=open&Keyword={1}", "/Pages/ResultPage.xaml", keyword), UriKind.Relative));
+            // The keyword is URL-encoded into the query string; the result page decodes it.
+            NavigationService.Navigate(new Uri(string.Format("{0}?Mode=open&Keyword={1}", "/Pages/ResultPage.xaml", System.Net.HttpUtility.UrlEncode(keyword)), UriKind.Relative));
         }
 
         private void OpenHistory(Guid articleId)

@@ -65,7 +65,7 @@ namespace PelroVik.Mango.App.WikipediaSearch
 
         void DownloadManager_DownloadFailed(string message, string requestName, object requestArgument)
         {
-            switch (requestName.ToUpper())
+            switch (requestName.ToUpperInvariant())
             {
                 case "VALIDATEKEYWORD":
                     if (ValidateKeywordFailed != null)
@@ -95,11 +95,11 @@ namespace PelroVik.Mango.App.WikipediaSearch
         /// <summary>
         /// Every Wikipedia instance subscribes to the static DownloadManager events, so each live
         /// instance receives every finished download and dispatches on the request name, compared
-        /// case-insensitively via ToUpper.
+        /// case-insensitively via ToUpperInvariant, whatever the phone's language.
         /// </summary>
         void DownloadManager_DownloadFinished(string data, Uri responseUri, string requestName, object requestArgument)
         {
-            switch (requestName.ToUpper())
+            switch (requestName.ToUpperInvariant())
             {
                 case "RANDOM":
                     ParseRandomArticle(data, responseUri, (Article)requestArgument);
@@ -156,7 +156,7 @@ namespace PelroVik.Mango.App.WikipediaSearch
         /// <param name="language">The search language.</param>
         public void ValidateKeyword(string keyword, Data.Language language)
         {
-            Uri url = new Uri(string.Format(VALIDATE_KEYWORD_URL, language.LanguageCode, keyword));
+            Uri url = new Uri(string.Format(VALIDATE_KEYWORD_URL, language.LanguageCode, System.Net.HttpUtility.UrlEncode(keyword)));
 
             DownloadManager.Download(url, ResponseEncoding.UTF, "ValidateKeyword", null);
         }
@@ -169,7 +169,7 @@ namespace PelroVik.Mango.App.WikipediaSearch
         /// <param name="searchSuggestionsCount">The number of suggestions to pull back.</param>
         public void RetrieveSearchSuggestions(string keyword, Data.Language language, int searchSuggestionsCount)
         {
-            Uri url = new Uri(string.Format(SEARCH_URL, language.LanguageCode, searchSuggestionsCount, keyword));
+            Uri url = new Uri(string.Format(SEARCH_URL, language.LanguageCode, searchSuggestionsCount, System.Net.HttpUtility.UrlEncode(keyword)));
 
             DownloadManager.Download(url, ResponseEncoding.UTF, "SearchSuggestions", DateTime.Now);
         }
@@ -193,10 +193,11 @@ namespace PelroVik.Mango.App.WikipediaSearch
 
             // Only the text after the last slash is URL-encoded. The part before it, slash
             // included, is kept as a path prefix. RightToLeft makes the lazy groups split at the
-            // last slash. For example, "A/B c" becomes "A/B_c".
+            // last slash, and the anchor keeps the whole prefix. For example, "A/B c" becomes
+            // "A/B_c".
             if (keyword.Contains("/"))
             {
-                Match regexMatch = Regex.Match(keyword, @"(.*?/)(.*?)$", RegexOptions.RightToLeft);
+                Match regexMatch = Regex.Match(keyword, @"^(.*?/)(.*?)$", RegexOptions.RightToLeft);
 
                 string segment1 = System.Net.HttpUtility.UrlEncode(regexMatch.Groups[2].Value.Replace(" ", "_"));
                 string seperator = regexMatch.Groups[1].Value;
@@ -297,9 +298,10 @@ namespace PelroVik.Mango.App.WikipediaSearch
         {
             try
             {
-                rawSearchSuggestions = rawSearchSuggestions.Replace("[", "").Replace("]", "").Replace("\"", "");
+                rawSearchSuggestions = rawSearchSuggestions.Replace("[", "").Replace("]", "");
 
-                string[] startList = rawSearchSuggestions.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                // Split between quoted titles, so a comma inside a title stays in it.
+                string[] startList = rawSearchSuggestions.Replace("\",\"", "\n").Replace("\"", "").Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
                 // The opensearch reply starts with the echoed search term, so one element or fewer
                 // means no suggestions and an empty list is reported. Otherwise the first element
@@ -462,9 +464,10 @@ namespace PelroVik.Mango.App.WikipediaSearch
                     string url = Regex.Match(rawLink, "href=\"(.*?)\"", RegexOptions.Singleline | RegexOptions.IgnoreCase).Groups[1].Value;
                     string hoverText = Regex.Match(rawLink, "title=\"(.*?)\"", RegexOptions.Singleline | RegexOptions.IgnoreCase).Groups[1].Value;
 
-                    // A relative or malformed href makes new Uri throw, which fails the whole
-                    // article load.
-                    articleLanguages.Add(new ArticleLanguage(linkText, hoverText, new Uri(url)));
+                    // A link whose href is not an absolute address is passed over.
+                    Uri languageUrl;
+                    if (Uri.TryCreate(url, UriKind.Absolute, out languageUrl))
+                        articleLanguages.Add(new ArticleLanguage(linkText, hoverText, languageUrl));
                 }
 
                 article.ArticleLanguages = articleLanguages;
