@@ -199,10 +199,10 @@ namespace PelroVik.Mango.App.WikipediaSearch
             {
                 Match regexMatch = Regex.Match(keyword, @"^(.*?/)(.*?)$", RegexOptions.RightToLeft);
 
-                string segment1 = System.Net.HttpUtility.UrlEncode(regexMatch.Groups[2].Value.Replace(" ", "_"));
-                string seperator = regexMatch.Groups[1].Value;
+                string lastSegment = System.Net.HttpUtility.UrlEncode(regexMatch.Groups[2].Value.Replace(" ", "_"));
+                string prefix = regexMatch.Groups[1].Value;
 
-                encodedKeyword = string.Format("{0}{1}", seperator, segment1);
+                encodedKeyword = string.Format("{0}{1}", prefix, lastSegment);
             }
             else
             {
@@ -242,8 +242,8 @@ namespace PelroVik.Mango.App.WikipediaSearch
             string fullUrl = responseUri.ToString();
             // The title is taken from the final URI after the random redirect, as the text after
             // the last slash. For example, ".../wiki/Foo_Bar" gives "Foo Bar".
-            string keywodUrl = fullUrl.Substring(fullUrl.ToString().LastIndexOf("/") + 1, fullUrl.ToString().Length - fullUrl.ToString().LastIndexOf("/") - 1);
-            article.Keyword = System.Net.HttpUtility.UrlDecode(keywodUrl).Replace("_", " ");
+            string keywordUrl = fullUrl.Substring(fullUrl.LastIndexOf("/") + 1, fullUrl.Length - fullUrl.LastIndexOf("/") - 1);
+            article.Keyword = System.Net.HttpUtility.UrlDecode(keywordUrl).Replace("_", " ");
 
             ParseArticle(data, article);
         }
@@ -264,14 +264,14 @@ namespace PelroVik.Mango.App.WikipediaSearch
                 {
                     try
                     {
-                        string stripedData = data.Replace("{", "").Replace("}", "");
+                        string strippedData = data.Replace("{", "").Replace("}", "");
                         // The offset 8 skips the characters between the start of the last "title"
                         // key and its value once braces are gone. For example, in title":"Foo",
                         // the value starts 8 characters after the "t". The final character, the
                         // closing quote, is cut off by the length minus one.
-                        int startIndex = stripedData.LastIndexOf("title") + 8;
+                        int startIndex = strippedData.LastIndexOf("title") + 8;
 
-                        validatedKeyword = stripedData.Substring(startIndex, stripedData.Length - startIndex - 1);
+                        validatedKeyword = strippedData.Substring(startIndex, strippedData.Length - startIndex - 1);
                     }
                     catch { }
                 }
