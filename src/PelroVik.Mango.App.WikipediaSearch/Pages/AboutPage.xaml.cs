@@ -27,7 +27,7 @@ namespace PelroVik.Mango.App.WikipediaSearch.Pages {
             // Must run first, since it assigns the named text blocks that the following lines
             // write to.
             this.InitializeComponent();
-            string s = System.Reflection.Assembly.GetExecutingAssembly().FullName.ToString();
+            string s = System.Reflection.Assembly.GetExecutingAssembly().FullName;
             string version = s.Substring(s.IndexOf("Version=") + 8, (s.IndexOf(", Culture") - (s.IndexOf("Version=") + 8)));
             this.NameAndVersionTextBlock.Text = string.Format("{0} v{1}", Resources.AppResources.WikipediaSearch, version);
             this.ChangeLogTextBlock.Text = Resources.Code.ChangeLog;

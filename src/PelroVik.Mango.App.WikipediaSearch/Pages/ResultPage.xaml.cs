@@ -153,7 +153,7 @@ namespace PelroVik.Mango.App.WikipediaSearch.Pages
 			if (commandName == null)
 				commandName = string.Empty;
 
-			switch (commandName.ToString())
+			switch (commandName)
 			{
 				case "OpenMarketplace":
 					if (buttonClicked == PelroVik.Mango.Controls.MessageBoxResult.OK)
@@ -167,10 +167,9 @@ namespace PelroVik.Mango.App.WikipediaSearch.Pages
 				case "ExternalPage":
 					if (buttonClicked == PelroVik.Mango.Controls.MessageBoxResult.OK)
 					{
-						// The Uri passed as the return argument when the prompt was shown.
-						var webTask = returnArgument as Uri;
 						var webBrowserTask = new WebBrowserTask();
-						webBrowserTask.Uri = webTask;
+						// The Uri passed as the return argument when the prompt was shown.
+						webBrowserTask.Uri = returnArgument as Uri;
 						webBrowserTask.Show();
 					}
 					// Starts the 5-second window during which WebBrowser_Navigating drops
@@ -563,7 +562,7 @@ namespace PelroVik.Mango.App.WikipediaSearch.Pages
 			// track the Y position of the document if the user control the scroll bar
 			try
 			{
-				var line = e.Value.ToString();
+				var line = e.Value;
 				// The page script sends lines of the form "pageHeight: N" or "yPos: N". The prefix
 				// with its space is removed before converting, and text that does not parse is
 				// ignored.

@@ -21,7 +21,7 @@ namespace PelroVik.Mango.Utilities.Net
                 if (jsonText[index + 1] == 'u' && index + 6 <= jsonText.Length &&
                     Int32.TryParse(jsonText.Substring(index + 2, 4), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out uniCode))
                 {
-                    string escapeSequence = jsonText.Substring(index, 6).ToString();
+                    string escapeSequence = jsonText.Substring(index, 6);
 
                     string character = GetCharacter(escapeSequence);
 
