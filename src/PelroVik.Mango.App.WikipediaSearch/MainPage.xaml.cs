@@ -164,7 +164,7 @@ namespace PelroVik.Mango.App.WikipediaSearch
                 {
 					// Asks for at most ten suggestions. The early return keeps the list as it is
 					// until the new results arrive, when it is shown again.
-					App.Wikipedia.RetrieveSearchSuggestions(SearchTextBox.Text.Trim(), Settings.PrimarySearchLanguage, 10);
+					App.Wikipedia.RetrieveSearchSuggestions(SearchTextBox.Text.Trim(), Settings.PrimarySearchLanguage, Settings.MAX_SEARCH_SUGGESTION_SIZE);
                     return;
                 }    
             }
@@ -252,7 +252,7 @@ namespace PelroVik.Mango.App.WikipediaSearch
                         OpenRandom();
                     }
                     break;
-                // No shown code on this page issues this command, yet returnArgument must be the
+                // Nothing on this page issues this command, yet returnArgument must be the
                 // keyword string passed to the prompt.
                 case "OpenReviewFromHtmlContent":
                     if (buttonClicked == MessageBoxResult.OK)
@@ -604,7 +604,7 @@ namespace PelroVik.Mango.App.WikipediaSearch
             // Suggestions are fetched again in the new language only while the list is on screen.
             if (SearchSuggestionListBox.Visibility == Visibility.Visible)
             {
-                App.Wikipedia.RetrieveSearchSuggestions(SearchTextBox.Text.Trim(), Settings.PrimarySearchLanguage, 10);
+                App.Wikipedia.RetrieveSearchSuggestions(SearchTextBox.Text.Trim(), Settings.PrimarySearchLanguage, Settings.MAX_SEARCH_SUGGESTION_SIZE);
             }
             else
             {

@@ -906,7 +906,7 @@ namespace PelroVik.Mango.App.WikipediaSearch.Pages
 			if (Orientation == PageOrientation.Portrait || Orientation == PageOrientation.PortraitUp || Orientation == PageOrientation.PortraitDown)
 				currentPageHeight = 728d;
 			else
-				currentPageHeight = 480d;
+				currentPageHeight = Constants.General.LANDSCAPEHEIGHT;
 
 			// The bar is never shorter than a tenth of the view height. Example: portrait with
 			// page height 9720 gives 486 / 9720 = 0.05, clamped to 0.1, so the bar is 728 × 0.1 =
@@ -943,7 +943,7 @@ namespace PelroVik.Mango.App.WikipediaSearch.Pages
 				// The fraction of the page scrolled past. Example: YPosition 4860 on a page 9720
 				// high gives 0.5.
 				var percentPosition = Settings.CurrentArticle.YPosition / (Settings.CurrentArticle.PageHeight * 1d);
-				var currentPageHeight = (Orientation == PageOrientation.Portrait || Orientation == PageOrientation.PortraitUp || Orientation == PageOrientation.PortraitDown) ? 728d : 480d;
+				var currentPageHeight = (Orientation == PageOrientation.Portrait || Orientation == PageOrientation.PortraitUp || Orientation == PageOrientation.PortraitDown) ? 728d : Constants.General.LANDSCAPEHEIGHT;
 				var rawPageToPixelRatio = CalculatePagePixelRatio();
 				var pageToPixelRatio = (rawPageToPixelRatio < 0.1) ? 0.1 : rawPageToPixelRatio;
 
