@@ -468,14 +468,14 @@ namespace PelroVik.Mango.App.WikipediaSearch
                 }
             }
 
-            Article _favoriteArticle = CacheManager.GetArticleFromFavorites(Settings.SearchKeyword, Settings.PrimarySearchLanguage);
-            Article _historyArticle = CacheManager.GetArticleFromHistory(Settings.SearchKeyword, Settings.PrimarySearchLanguage);
+            Article favoriteArticle = CacheManager.GetArticleFromFavorites(Settings.SearchKeyword, Settings.PrimarySearchLanguage);
+            Article historyArticle = CacheManager.GetArticleFromHistory(Settings.SearchKeyword, Settings.PrimarySearchLanguage);
 
             // Going offline blocks a search only when neither favourites nor history holds a
             // cached copy for this keyword and language.
             if (NetworkInterface.NetworkInterfaceType == Microsoft.Phone.Net.NetworkInformation.NetworkInterfaceType.None &&
-                _favoriteArticle == null &&
-                _historyArticle == null)
+                favoriteArticle == null &&
+                historyArticle == null)
             {
                 NavigationService.Navigate(new Uri("/Pages/NoInternetPage.xaml", UriKind.Relative));
             }

@@ -15,12 +15,12 @@ namespace PelroVik.Mango.App.WikipediaSearch.Pages
             InitializeComponent();
         }
 
-        private void DownloadImagesToggleSwitch_Unchecked(object sender, RoutedEventArgs e)
+        private void DownloadImagesCheckBox_Unchecked(object sender, RoutedEventArgs e)
         {
             Settings.DownloadImages = false;
         }
 
-        private void DownloadImagesToggleSwitch_Checked(object sender, RoutedEventArgs e)
+        private void DownloadImagesCheckBox_Checked(object sender, RoutedEventArgs e)
         {
             Settings.DownloadImages = true;
         }
